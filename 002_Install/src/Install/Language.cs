@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+
+namespace Install
+{
+	/// <summary>
+	/// English-only string table for all wizard text.
+	/// </summary>
+	public static class Language
+	{
+		private static readonly Dictionary<string, string> _en = new Dictionary<string, string>()
+		{
+			{ "TITLE", "Qassandra Installer" },
+			{ "TITLE_UN", "Qassandra Uninstaller" },
+
+			{ "CANCEL", "Cancel" },
+			{ "NEXT", "Next" },
+			{ "PREV", "Previous" },
+			{ "FINISH", "Finish" },
+
+			{ "WELCOME_TITLE", "Welcome to Qassandra Setup" },
+			{ "WELCOME_CONTENT", "This installer will guide you through the installation of Qassandra." },
+			{ "WELCOME_CONTENT_UN", "This uninstaller will guide you through the uninstallation of Qassandra." },
+			{ "WELCOME_APP_RUNNING", "Please close Qassandra before continuing." },
+			{ "WELCOME_ALREADY_INSTALLED", "A previous version of Qassandra is already installed. Please uninstall it first." },
+
+			{ "LICENSE_TITLE", "License Agreement" },
+			{ "LICENSE_REVIEW", "Please review and accept the license terms before installing Qassandra." },
+			{ "LICENSE_ACCEPT", "I accept" },
+
+			{ "PATHS_TITLE1", "Choose install location" },
+			{ "PATHS_REVIEW1", "Select the folder where Qassandra will be installed." },
+			{ "PATHS_BROWSE", "Browse" },
+			{ "PATHS_NOTACCESSIBLE", "The selected folder is not accessible." },
+
+			{ "OPTIONS_TITLE", "Choose installer options" },
+			{ "OPTIONS_DESKTOP", "Create a desktop shortcut" },
+			{ "OPTIONS_AUTOSTART", "Start Qassandra when Windows starts" },
+			{ "OPTIONS_ASSOCIATE", "Associate .qas files with Qassandra" },
+
+			{ "INSTALLING_TITLE", "Installing Qassandra" },
+			{ "INSTALLING_TITLE_FINISHED", "Qassandra was installed" },
+			{ "INSTALLING_CONTENT", "Please wait for the installation of Qassandra..." },
+			{ "INSTALLING_CONTENT_FINISHED", "Qassandra was successfully installed on your machine."},
+
+			{ "UNINSTALLING_TITLE", "Uninstalling Qassandra" },
+			{ "UNINSTALLING_TITLE_FINISHED", "Qassandra was uninstalled" },
+			{ "UNINSTALLING_CONTENT", "Please wait for uninstallation of Qassandra..." },
+			{ "UNINSTALLING_CONTENT_FINISHED", "Qassandra was successfully uninstalled from your machine." }
+		};
+
+		public static string Entry(string key)
+		{
+			// Unknown keys come back unchanged, so missing text shows the key instead of throwing.
+			if (!_en.ContainsKey(key))
+				return key;
+
+			return _en[key];
+		}
+
+		/// <summary>
+		/// License text from the embedded EULA resource.
+		/// </summary>
+		public static string Eula
+		{
+			get
+			{
+				return Properties.Resources.EULA;
+			}
+		}
+	}
+}
