@@ -101,7 +101,7 @@ namespace Install
 
     /// <summary>
     /// Buttons are laid out right to left, Cancel always first. A disabled button is drawn gray and
-    /// not registered. A None button is not drawn.
+    /// not registered. A Hidden button is not drawn.
     /// </summary>
     public void DrawControlButtons(Graphics gr, ButtonState prev, ButtonState next)
     {
@@ -118,7 +118,7 @@ namespace Install
         gr.DrawString(button, f, Utility.TextBrush, width, height);
         _regbuttons.Add(new RegisteredButton("CANCEL", width - margin, height - margin, size.Width + 2f * margin, size.Height + 2f * margin));
 
-        if (next != ButtonState.None || prev != ButtonState.None)
+        if (next != ButtonState.Hidden || prev != ButtonState.Hidden)
         {
           using (SolidBrush b = new SolidBrush(Utility.TextColor))
           {
@@ -139,7 +139,7 @@ namespace Install
             b.Color = prev == ButtonState.Disabled ? QassandraSettings.CommonColors.Col_GrayTextbox : Utility.TextColor;
 
             width -= size.Height;
-            if (prev != ButtonState.None)
+            if (prev != ButtonState.Hidden)
             {
               button = Language.Entry("PREV");
               size = gr.MeasureString(button, f);

@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.IO;
+using System.IO.Compression;
 using Install.Properties;
 using QassandraInstaller.Pages;
 
@@ -109,7 +110,7 @@ namespace Install
         public static bool IsUninstaller()
         {
 
-            string? processPath = Environment.ProcessPath ?? "";
+            string processPath = Application.ExecutablePath;
 
             // Either the uninstall command flag or running as uninstall.exe selects uninstall
             // mode, whatever the case of the file name.

@@ -90,7 +90,7 @@ namespace QassandraInstaller.Pages
         gr.DrawString(Language.Entry("OPTIONS_TITLE"), fTitle, Utility.TextBrush, rectI, sf);
       }
 
-      _form.DrawControlButtons(gr, ButtonState.Enabled, ButtonState.Enabled);
+      _form.DrawControlButtons(gr, Install.ButtonState.Enabled, Install.ButtonState.Enabled);
     }
 
     public void ButtonPress(RegisteredButton button)

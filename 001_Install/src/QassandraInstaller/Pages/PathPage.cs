@@ -130,7 +130,7 @@ namespace QassandraInstaller.Pages
 
         // A disabled Next is not registered, so it cannot be clicked while the path is
         // inaccessible.
-        _form.DrawControlButtons(gr, ButtonState.Enabled, accessible ? ButtonState.Enabled : ButtonState.Disabled);
+        _form.DrawControlButtons(gr, Install.ButtonState.Enabled, accessible ? Install.ButtonState.Enabled : Install.ButtonState.Disabled);
       }
     }
   }
