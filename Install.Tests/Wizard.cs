@@ -36,7 +36,7 @@ namespace Install.Tests
 
     static Wizard()
     {
-      // The clean-up line names the running executable, here the test host: it is recorded, not run.
+      // The clean-up line that the uninstaller starts is recorded, not run.
       var bin = Directory.CreateDirectory(Path.Combine(Home, "bin")).FullName;
       File.WriteAllText(Path.Combine(bin, "cmd.exe"), "#!/bin/sh\nprintf '%s' \"$*\" > \"" + CleanUpLine + "\"\n");
       Process.Start("chmod", "+x " + Path.Combine(bin, "cmd.exe")).WaitForExit();

@@ -210,10 +210,9 @@ namespace Install.Tests
         Wizard.Click(form, "CANCEL");
       }, "uninstall", "installpath", folder);
 
-      var exe = Application.ExecutablePath;
       Assert.True(Wizard.WaitUntil(() => File.Exists(Wizard.CleanUpLine)));
-      Assert.Equal(string.Format("/C choice /C Y /N /D Y /T 1 & Del {0} & Del {1} & RmDir {2}",
-        exe, Path.Combine(Path.GetDirectoryName(exe), "install-files.txt"), Path.GetDirectoryName(exe)), File.ReadAllText(Wizard.CleanUpLine));
+      Assert.Equal(string.Format("/C choice /C Y /N /D Y /T 1 & Del {0}/uninstall.exe & Del {0}/install-files.txt & RmDir {0}", folder),
+        File.ReadAllText(Wizard.CleanUpLine));
     }
 
     [Fact]

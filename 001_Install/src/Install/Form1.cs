@@ -222,17 +222,18 @@ namespace Install
     private void Form1_FormClosing(object sender, FormClosingEventArgs e)
     {
       Exiting = true;
-      // Runs only after a finished removal. The running executable cannot delete itself, so cmd
-      // waits about one second via choice, deletes it and the file list, then removes the folder.
+      // Runs only after a finished removal. The running uninstaller cannot delete itself, so cmd
+      // waits about one second via choice, deletes the install folder's uninstall.exe and file list,
+      // then removes the folder.
       // RmDir without /S succeeds only if the folder is empty.
       if (Utility.IsUninstaller() && Install.Pages.UninstallingPage.Instance.Progress >= 100)
       {
         //Start uninstaller removing it self from disk and removing files (lock-hack)
         try
         {
-          string currentDir = Path.GetDirectoryName(Application.ExecutablePath);
+          string currentDir = QassandraInstaller.Pages.PathPage.Instance.InstallPath;
           ProcessStartInfo info = new ProcessStartInfo();
-          info.Arguments = string.Format("/C choice /C Y /N /D Y /T 1 & Del \"{0}\" & Del \"{1}\" & RmDir \"{2}\"", Application.ExecutablePath, Path.Combine(currentDir, "install-files.txt"), currentDir);
+          info.Arguments = string.Format("/C choice /C Y /N /D Y /T 1 & Del \"{0}\" & Del \"{1}\" & RmDir \"{2}\"", Path.Combine(currentDir, "uninstall.exe"), Path.Combine(currentDir, "install-files.txt"), currentDir);
           info.WindowStyle = ProcessWindowStyle.Hidden;
           info.CreateNoWindow = true;
           info.FileName = "cmd.exe";
