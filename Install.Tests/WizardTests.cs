@@ -154,6 +154,16 @@ namespace Install.Tests
     [Fact]
     public void Install_LeavesPayloadShortcutsAndRegistryAndClosesWithExitOnFinish()
     {
+      // A failed extraction (a folder stands where readme.txt goes) is reported and still closes.
+      var blocked = Directory.CreateDirectory(Path.Combine(Wizard.Home, "Blocked", "readme.txt")).Parent.FullName;
+      Wizard.Run(form =>
+      {
+        Wizard.Install(form, blocked);
+        var message = Wizard.Dialog();
+        Wizard.On(message, message.Close);
+        Assert.True(Wizard.WaitUntil(() => form.IsDisposed));
+      }, "exitonfinish");
+
       var folder = Path.Combine(Wizard.Home, "My Apps", "Qassandra");
       Wizard.Run(form =>
       {

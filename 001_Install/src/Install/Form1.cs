@@ -40,7 +40,7 @@ namespace Install
       // gives 960 by 640. The border margins are added back so the frame does not shrink it.
       int size = workingArea.Width / 2;
       this.Left = workingArea.Left + (workingArea.Width - size) / 2;
-      this.Top = workingArea.Top + (workingArea.Height - size) / 2;
+      this.Top = workingArea.Top + (workingArea.Height - size * 2 / 3) / 2;
       int widthMargin = this.Width - this.ClientRectangle.Width;
       int heightMargin = this.Height - this.ClientRectangle.Height;
       this.Width = size + widthMargin;
@@ -127,7 +127,8 @@ namespace Install
             button = Language.Entry("NEXT");
             size = gr.MeasureString(button, f);
             width -= size.Width;
-            gr.DrawString(button, f, b, width, height);
+            if (next != ButtonState.Hidden)
+              gr.DrawString(button, f, b, width, height);
 
             if (next == ButtonState.Enabled)
               _regbuttons.Add(new RegisteredButton("NEXT", width - margin, height - margin, size.Width + 2f * margin, size.Height + 2f * margin));

@@ -512,9 +512,14 @@ namespace Install.Pages
 
 
                 // If the form is closing or extraction failed, shortcuts and registry entries are
-                // skipped. Files already extracted and listed in the manifest stay.
+                // skipped. Files already extracted and listed in the manifest stay. A failed
+                // extraction still closes the form with exit-on-finish.
                 if ( _form.Exiting || !ok)
+                {
+                    if (!_form.Exiting && Utility.CommandExitOnFinish)
+                        _form.Invoke(new Action(() => _form.Close()));
                     return;
+                }
 
                 CreateStartMenuShortcut(installPath);
 

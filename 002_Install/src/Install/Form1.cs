@@ -43,7 +43,7 @@ namespace Install
 			// 1920-wide area gives 960 x 640.
 			int s = wa.Width / 2;
 			Left = wa.Left + (wa.Width - s) / 2;
-			Top = wa.Top + (wa.Height - s) / 2;
+			Top = wa.Top + (wa.Height - s * 2 / 3) / 2;
 
 			// Border size is measured before resizing, so adding it yields an exact client size.
 			int borderW = Width - ClientRectangle.Width;
@@ -138,7 +138,8 @@ namespace Install
 						right -= sz.Width;
 				
 
-						gr.DrawString(msg, fb, b, right, bottom);
+						if (next != ButtonState.None)
+							gr.DrawString(msg, fb, b, right, bottom);
 
 						if (next == ButtonState.Enabled)
 							_regbuttons.Add(new RegisteredButton("NEXT", right - half, bottom - half, sz.Width + 2 * half, sz.Height + 2 * half));
