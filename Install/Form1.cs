@@ -33,7 +33,7 @@ namespace Install
 
     private void Form1_Load(object sender, EventArgs e)
     {
-      this.Text = string.Format("{0} {1}", Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"), "26.0.0");
+      this.Text = string.Format("{0} {1}", Utility.IsUninstaller() ? Language.Entry("TITLE_UN") : Language.Entry("TITLE"), Utility.InstallerVersion);
 
       Rectangle workingArea = Screen.PrimaryScreen.WorkingArea;
       // The client area is half the working-area width wide and two thirds of that tall, e.g. 1920
