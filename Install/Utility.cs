@@ -617,7 +617,7 @@ namespace Install.Pages
                         // far. With 15..80 and 40 entries, 10 done gives 15 + 0.25 × 65 = 31.25.
                         // If the archive has no entries, the loop never runs, so there is no
                         // division by zero.
-                        Progress = min + (float) processed / (float) total * (max - min);
+                        Progress = min + (float) processed / total * (max - min);
 
                     }
                     
