@@ -107,31 +107,31 @@ namespace Install
     {
       using (Font f = Utility.GetFont(this, 3.5f))
       {
-        float height = this.ClientRectangle.Height * 0.9f;
+        float top = this.ClientRectangle.Height * 0.9f;
 
         string button = Language.Entry("CANCEL");
         SizeF size = gr.MeasureString(button, f);
         // Cancel ends at 95% of the width; buttons are one line height apart, with hit areas
         // padded by 10% of the text height.
-        float width = this.ClientRectangle.Width * 0.95f - size.Width;
+        float left = this.ClientRectangle.Width * 0.95f - size.Width;
         float margin = size.Height * 0.1f;
-        gr.DrawString(button, f, Utility.TextBrush, width, height);
-        _regbuttons.Add(new RegisteredButton("CANCEL", width - margin, height - margin, size.Width + 2f * margin, size.Height + 2f * margin));
+        gr.DrawString(button, f, Utility.TextBrush, left, top);
+        _regbuttons.Add(new RegisteredButton("CANCEL", left - margin, top - margin, size.Width + 2f * margin, size.Height + 2f * margin));
 
         if (next != ButtonState.Hidden || prev != ButtonState.Hidden)
         {
           using (SolidBrush b = new SolidBrush(Utility.TextColor))
           {
             b.Color = next == ButtonState.Disabled ? QassandraSettings.CommonColors.Col_GrayTextbox : Utility.TextColor;
-            width -= size.Height;
+            left -= size.Height;
             button = Language.Entry("NEXT");
             size = gr.MeasureString(button, f);
-            width -= size.Width;
+            left -= size.Width;
             if (next != ButtonState.Hidden)
-              gr.DrawString(button, f, b, width, height);
+              gr.DrawString(button, f, b, left, top);
 
             if (next == ButtonState.Enabled)
-              _regbuttons.Add(new RegisteredButton("NEXT", width - margin, height - margin, size.Width + 2f * margin, size.Height + 2f * margin));
+              _regbuttons.Add(new RegisteredButton("NEXT", left - margin, top - margin, size.Width + 2f * margin, size.Height + 2f * margin));
 
             // With one entry in the history there is no page to go back to.
             if (_states.Count <= 1)
@@ -139,17 +139,17 @@ namespace Install
 
             b.Color = prev == ButtonState.Disabled ? QassandraSettings.CommonColors.Col_GrayTextbox : Utility.TextColor;
 
-            width -= size.Height;
+            left -= size.Height;
             if (prev != ButtonState.Hidden)
             {
               button = Language.Entry("PREV");
               size = gr.MeasureString(button, f);
-              width -= size.Width;
-              gr.DrawString(button, f, b, width, height);
+              left -= size.Width;
+              gr.DrawString(button, f, b, left, top);
             }
 
             if (prev == ButtonState.Enabled)
-              _regbuttons.Add(new RegisteredButton("PREV", width - margin, height - margin, size.Width + 2f * margin, size.Height + 2f * margin));
+              _regbuttons.Add(new RegisteredButton("PREV", left - margin, top - margin, size.Width + 2f * margin, size.Height + 2f * margin));
           }
         }
       }
