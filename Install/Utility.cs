@@ -338,7 +338,7 @@ namespace Install.Pages
         public void Paint(Graphics gr, List<RegisteredButton> buttons)
         {
             using (var titleFont = Utility.GetFont(_form, 4))
-            using (var btnFont = Utility.GetFont(_form, 3.5f))
+            using (var subFont = Utility.GetFont(_form, 3.5f))
             using (var format = new StringFormat())
             {
                 format.Alignment = StringAlignment.Near;
@@ -353,7 +353,7 @@ namespace Install.Pages
                 rect = new RectangleF(
                      _form.ClientRectangle.Width * 0.15f, _form.ClientRectangle.Height * 0.12f,
                      _form.ClientRectangle.Width, _form.ClientRectangle.Height);
-                gr.DrawString(Language.Entry("LICENSE_REVIEW"), btnFont, Utility.TextBrush, rect, format);
+                gr.DrawString(Language.Entry("LICENSE_REVIEW"), subFont, Utility.TextBrush, rect, format);
                 _form.DrawControlButtons(gr, ButtonState.Enabled, ButtonState.Disabled);
             }
             using (var font = Utility.GetFont(_form, 3.5f))
