@@ -114,13 +114,12 @@ namespace Install.Pages
             // The finish button appears only after the animation reaches 100.
             if (ShownProgress >= 100)
             {
-                using Font fixedFont = Utility.GetFont(_form, 3.5f);
                 float top = _form.ClientRectangle.Height * 0.9f;
                 string buttonText = Language.Entry("FINISH");
-                SizeF btSize = gr.MeasureString(buttonText, fixedFont);
+                SizeF btSize = gr.MeasureString(buttonText, Font);
                 float left = _form.ClientRectangle.Width * 0.95f - btSize.Width;
                 float off = btSize.Height * 0.1f;
-                gr.DrawString(buttonText, fixedFont, Utility.TextBrush, left, top);
+                gr.DrawString(buttonText, Font, Utility.TextBrush, left, top);
                 // The clickable area is padded by 10% of the text height on every side.
                 buttons.Add(new("CANCEL", left - off, top - off, btSize.Width + 2 * off, btSize.Height + 2 * off, false));
             }
